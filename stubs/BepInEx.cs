@@ -58,14 +58,13 @@ namespace BepInEx.Bootstrap
 
         /// <summary>Registers the type's info, from its attribute or at the given version, then creates the plug-in
         /// on the manager object, which runs its Awake.</summary>
-        public static PluginInfo Load(Type pluginType, Version version = null)
+        public static void Load(Type pluginType, Version version = null)
         {
             var metadata = pluginType.GetCustomAttribute<BepInPlugin>();
             if (version != null) metadata = new BepInPlugin(metadata.GUID, metadata.Name, version.ToString());
             var info = PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata };
             if (!ManagerObject) ManagerObject = new GameObject("BepInEx_Manager");
             info.Instance = (BaseUnityPlugin)ManagerObject.AddComponent(pluginType);
-            return info;
         }
     }
 }

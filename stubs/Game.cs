@@ -144,8 +144,8 @@ public class MenuScrollBox : MonoBehaviour
     public RectTransform scroller, scrollBarBackground, scrollHandle;
     public MenuSelectionBox menuSelectionBox;
     public GameObject menuElementHover, scrollBar;
-    public bool fullPageScroll = true;
-    public float heightPadding = 20;
+    public bool fullPageScroll;
+    public float heightPadding;
 
     private void Start() => GetComponentInParent<MenuPage>().selectionBox = menuSelectionBox;
 }

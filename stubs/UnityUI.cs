@@ -67,21 +67,21 @@ namespace TMPro
 
     public enum FontStyles { Normal }
 
-    public enum FontWeight { Regular = 400 }
+    public enum FontWeight { Regular }
 
     public enum TextAlignmentOptions { Center }
 
     public class TextMeshProUGUI : UnityEngine.UI.Graphic
     {
-        public string text = "";
+        public string text;
         public TMP_FontAsset font;
         public Material fontSharedMaterial;
         public FontStyles fontStyle;
-        public FontWeight fontWeight = FontWeight.Regular;
+        public FontWeight fontWeight;
         public bool enableVertexGradient, extraPadding, overrideColorTags;
         public VertexGradient colorGradient;
         public TMP_ColorGradient colorGradientPreset;
-        public float fontSize = 36;
+        public float fontSize;
         public TextAlignmentOptions alignment;
     }
 }

@@ -20,24 +20,13 @@ public class LoadTests
         Assert.Equal(0, Game.Count("Solo game started"));
     }
 
-    [Fact]
-    public void AnAddOnBelowItsMinimumVersionIsSkipped()
+    [Theory]
+    [InlineData(typeof(RandomExtractionOrder), "0.4.9")]
+    [InlineData(typeof(ReadOnlyAddOn), null)]
+    public void AnAddOnBelowItsMinimumVersionOrWithoutBothMethodsIsSkipped(Type addOn, string version)
     {
         Game.Boot();
-        Chainloader.Load(typeof(RandomExtractionOrder), new Version(0, 4, 9));
-        Chainloader.Load(typeof(ExtractionConfirmationButton));
-        Chainloader.Load(typeof(Plugin));
-
-        SemiFunc.MenuActionSingleplayerGame("alpha", []);
-
-        Assert.Equal(["CONFIRM EXTRACTION"], Game.Labels);
-    }
-
-    [Fact]
-    public void AnAddOnWithoutBothMethodsIsSkipped()
-    {
-        Game.Boot();
-        Chainloader.Load(typeof(ReadOnlyAddOn));
+        Chainloader.Load(addOn, version == null ? null : new Version(version));
         Chainloader.Load(typeof(ExtractionConfirmationButton));
         Chainloader.Load(typeof(Plugin));
 
