@@ -396,7 +396,7 @@ internal static class ExtractionChoiceOverlay
             transform.anchorMin = transform.anchorMax = new Vector2(0.5f, 0.5f);
             transform.pivot = new Vector2(0.5f, 0.5f);
             // One row sits in the center; two rows straddle it.
-            var rowY = labels.Length == 1 ? 0f : -2f + (0.5f - index) * 32f;
+            var rowY = labels.Length == 1 ? 0f : -2f + (0.5f - index) * NativeRowPitch;
             transform.anchoredPosition = new Vector2(-57, rowY);
             transform.localScale = Vector3.one;
             target.SetActive(true);
