@@ -101,7 +101,7 @@ internal static class ExtractionChoiceOverlay
         const float rowCenter = 164.24f;
         // The template is looked up first, so its absence throws before anything is added to the
         // panel.
-        var optionPrefab = FindNativeToggle();
+        var nativeToggle = FindNativeToggle();
         var lobbyPage = lobby.GetComponent<MenuPageLobby>();
         MakeLobbyText(panel, lobby.menuHeader, "Mod control title", "MOD CONTROL",
             new Vector2(rowCenter, 326.68f), new Vector2(300.48f, 38f), 36f);
@@ -118,7 +118,7 @@ internal static class ExtractionChoiceOverlay
             // callback labels.Length and an out-of-range index.
             var rowIndex = index;
             var option = UnityEngine.Object.Instantiate(
-                optionPrefab.gameObject, scrollBox.scroller, false);
+                nativeToggle.gameObject, scrollBox.scroller, false);
             option.name = "Mod setting - " + labels[index];
             ConfigureToggle(option.GetComponent<MenuTwoOptions>(), option,
                 labels[index], choices[rowIndex],

@@ -91,10 +91,10 @@ internal static class LobbyDiscordFeedback
         {
             // The holder owns the native selection box and its colors.
             holder.AddComponent<MenuSelectableElement>();
-            var chosenTile = holder.AddComponent<MenuSelectionBoxColor>();
+            var selectionColors = holder.AddComponent<MenuSelectionBoxColor>();
             // Alpha 191 of 255 makes the idle box about 75% opaque.
-            chosenTile.colorIdle = new Color32(45, 37, 115, 191);
-            chosenTile.colorMoving = Blurple;
+            selectionColors.colorIdle = new Color32(45, 37, 115, 191);
+            selectionColors.colorMoving = Blurple;
 
             // A child is interactive, but the parent owns the native selection
             // ring and primary accent so hover/focus read as one lobby control.
