@@ -142,9 +142,8 @@ internal static class ExtractionChoiceOverlay
     private static MenuScrollBox CreateLobbyScrollBox(
         RectTransform panel, MenuPage lobby)
     {
-        var sourceGraphics = FindGraphicsPage();
         var scrollBox = UnityEngine.Object.Instantiate(
-            sourceGraphics.GetComponentInChildren<MenuScrollBox>(true), panel, false);
+            FindGraphicsPage().GetComponentInChildren<MenuScrollBox>(true), panel, false);
         scrollBox.name = "telvoza Mod Control scroll box";
         var scrollRect = (RectTransform)scrollBox.transform;
         scrollRect.anchoredPosition = Vector2.zero;
@@ -490,8 +489,7 @@ internal static class ModLobbyScrollHoverPatch
         if (!Application.isFocused || !MenuManager.instance)
             return true;
 
-        var scroller = scrollBox.scroller;
-        if (rectTransform.IsChildOf(scroller))
+        if (rectTransform.IsChildOf(scrollBox.scroller))
         {
             var uiPosition = MouseHoldPosition(MenuManager.instance);
             // A zero hold position counts as no hold, so the current pointer, converted to UI
